@@ -50,7 +50,7 @@ static class Program
         if (cfg == null || !cfg.ContainsKey("kernel")) return 4;
         string kernel = Convert.ToString(cfg["kernel"]);
         // If "args" is not an array, this gives null and the kernel runs with no arguments.
-        object[] kern = cfg.ContainsKey("args") ? cfg["args"] as object[] : null;
+        System.Collections.IList kern = cfg.ContainsKey("args") ? cfg["args"] as System.Collections.IList : null;
         if (string.IsNullOrEmpty(kernel) || !File.Exists(kernel)) return 5;
 
         StringBuilder a = new StringBuilder();
