@@ -3,6 +3,7 @@ using System.Text.Json;
 using Xunit;
 
 // Starts the built launcher under mono, as a user does, with files made in a temp folder.
+[System.Runtime.Versioning.SupportedOSPlatform("linux")]
 public class LauncherTests
 {
     static readonly string Exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
