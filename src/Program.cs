@@ -50,12 +50,12 @@ static class Program
         if (cfg == null || !cfg.ContainsKey("kernel")) return 4;
         string kernel = Convert.ToString(cfg["kernel"]);
         // If "args" is not an array, this gives null and the kernel runs with no arguments.
-        System.Collections.IList kern = cfg.ContainsKey("args") ? cfg["args"] as System.Collections.IList : null;
+        System.Collections.IList kernelArgs = cfg.ContainsKey("args") ? cfg["args"] as System.Collections.IList : null;
         if (string.IsNullOrEmpty(kernel) || !File.Exists(kernel)) return 5;
 
         StringBuilder a = new StringBuilder();
-        if (kern != null)
-            foreach (object o in kern)
+        if (kernelArgs != null)
+            foreach (object o in kernelArgs)
             {
                 if (a.Length > 0) a.Append(' ');
                 a.Append(Quote(Convert.ToString(o)));
