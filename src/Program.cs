@@ -1,6 +1,7 @@
 // Launcher stub: reads a JSON file (first argument) naming the kernel executable
 // and its arguments, runs the kernel with those arguments and returns its exit code.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -50,7 +51,7 @@ static class Program
         if (cfg == null || !cfg.ContainsKey("kernel")) return 4;
         string kernel = Convert.ToString(cfg["kernel"]);
         // If "args" is not an array, this gives null and the kernel runs with no arguments.
-        System.Collections.IList kernelArgs = cfg.ContainsKey("args") ? cfg["args"] as System.Collections.IList : null;
+        IList kernelArgs = cfg.ContainsKey("args") ? cfg["args"] as IList : null;
         if (string.IsNullOrEmpty(kernel) || !File.Exists(kernel)) return 5;
 
         StringBuilder a = new StringBuilder();
